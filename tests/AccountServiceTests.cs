@@ -132,6 +132,9 @@ namespace EVSANO.Security.Tests
             await Assert.ThrowsAsync<UnauthorizedAccessException>(() => Accounts.RefreshAccessTokenAsync("unknown"));
             await Accounts.RevokeRefreshToken(jwt.RefreshToken);
             await Assert.ThrowsAsync<UnauthorizedAccessException>(() => Accounts.RefreshAccessTokenAsync(jwt.RefreshToken));
+            var deleted = await SignUp("boris", "boris@example.com");
+            await Users.DeleteAsync(await Users.FindByIdAsync(deleted.Id));
+            await Assert.ThrowsAsync<UnauthorizedAccessException>(() => Accounts.RefreshAccessTokenAsync(deleted.RefreshToken));
         }
 
         [Fact]

@@ -31,9 +31,11 @@ namespace EVSANO.Security.Services.Jwt
 
         public async Task<U1JsonWebToken> GenerateJwt(RefreshToken refreshToken)
         {
-            // A refresh token whose UserId matches no user leaves user null, and the next calls
-            // fail on it.
             var user = await _userManager.FindByIdAsync(refreshToken.UserId);
+            if (user == null)
+            {
+                throw new UnauthorizedAccessException("Пользователь не найден");
+            }
             var roles = await _userManager.GetRolesAsync(user);
             // All roles go into one comma-joined claim; with no roles the claim value is an empty
             // string.
