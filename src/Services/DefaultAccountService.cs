@@ -92,7 +92,7 @@ namespace EVSANO.Security.Services
         {
             // Empty login or password yields null rather than an exception; callers must handle
             // null.
-            if (string.IsNullOrEmpty(model.UserName) || string.IsNullOrEmpty(model.Password)) return await Task.FromResult<U1JsonWebToken>(null);
+            if (string.IsNullOrEmpty(model.UserName) || string.IsNullOrEmpty(model.Password)) return null;
             // сначала проверить по UserName, потом по Email, потом по PhoneNumber
             var userToVerify = await _userManager.FindByNameAsync(model.UserName)
                 ?? await _userManager.FindByEmailAsync(model.UserName)
