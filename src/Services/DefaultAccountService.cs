@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Identity;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Security.Claims;
 using System.Threading.Tasks;
@@ -229,13 +230,13 @@ namespace EVSANO.Security.Services
         /// <summary>
         /// Returns an empty list when the user has no claims of this type; unknown users throw.
         /// </summary>
-        public async Task<System.Collections.Generic.List<string>> GetClaimValuesAsync(string userId, string type)
+        public async Task<List<string>> GetClaimValuesAsync(string userId, string type)
         {
             var claims = await GetClaimsAsync(userId, type);
             return claims.Select(x => x.Value).ToList();
         }
 
-        public async Task<System.Collections.Generic.List<Claim>> GetClaimsAsync(string userId, string type)
+        public async Task<List<Claim>> GetClaimsAsync(string userId, string type)
         {
             var user = await _userManager.FindByIdAsync(userId);
             if (user == null) throw new U1ValidationException("Пользователь не найден");
